@@ -50,7 +50,7 @@ namespace Tool
             }
             return comList;
         }
-        public static void FillPortNameToCombox(ComboBox comboBox)
+        public static void FillPortNameToCombox(this ComboBox comboBox)
         {
             var tempList = GetSerialList();
             comboBox.Items.Clear();

@@ -1,0 +1,34 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace FirmwareCenter.Tests
+{
+    public class MainWindowTests
+    {
+        static string[] Ports(Form1 form) =>
+            Ui.Run(() => Ui.Field<ComboBox>(form, "comboBox1").Items.Cast<string>().ToArray());
+
+        [Fact]
+        public void StartListsPortsAndRefreshFindsNewOnes()
+        {
+            var dir = Ui.NewWorkDir();
+            File.WriteAllText(Path.Combine(dir, "COM3"), "");
+            var form = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
+            try
+            {
+                Assert.Equal(new[] { "COM3" }, Ports(form));
+                Assert.Equal("COM3", Ui.Run(() => Ui.Field<ComboBox>(form, "comboBox1").Text));
+
+                File.WriteAllText(Path.Combine(dir, "COM7"), "");
+                Ui.Run(() => Ui.Field<Button>(form, "button_refresh").PerformClick());
+                Assert.Equal(new[] { "COM3", "COM7" }, Ports(form));
+            }
+            finally
+            {
+                Ui.Run(() => form.Dispose());
+            }
+        }
+    }
+}
