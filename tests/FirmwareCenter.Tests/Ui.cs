@@ -70,6 +70,21 @@ namespace FirmwareCenter.Tests
         public static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 
+        static Form MessageBoxForm() => OpenForms().LastOrDefault(f => f.GetType().Name == "MessageBoxForm");
+
+        /// <summary>The text of the message box showing now, or null.</summary>
+        public static string MessageBoxText()
+        {
+            var box = MessageBoxForm();
+            return box == null ? null : Run(() => Field<string>(box, "msgbox_text"));
+        }
+
+        public static void CloseMessageBox(DialogResult result = DialogResult.OK)
+        {
+            var box = MessageBoxForm();
+            Run(() => { box.DialogResult = result; box.Close(); });
+        }
+
         /// <summary>Open message boxes and other forms, newest last.</summary>
         public static Form[] OpenForms() => Run(() => Application.OpenForms.Cast<Form>().ToArray());
     }
