@@ -30,7 +30,8 @@ namespace System.IO.Ports
         /// <summary>One per Open, so a reader left over from an earlier Open never reads for a later one.</summary>
         class Session
         {
-            public FileStream stream;
+            // Reading and writing through one FileStream from two threads races on its buffer.
+            public FileStream stream, writer;
             public Thread reader;
             public volatile bool running = true;
         }
@@ -56,7 +57,11 @@ namespace System.IO.Ports
                 throw new IOException($"The port '{PortName}' does not exist.");
             // Raw bytes, and reads that give up after 0.1 s so that Close can stop the reader.
             RunStty(path);
-            var s = new Session { stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1) };
+            var s = new Session
+            {
+                stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1),
+                writer = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1),
+            };
             lock (buffer)
                 buffer.Clear();
             s.reader = new Thread(() => ReadLoop(s)) { IsBackground = true, Name = "SerialPort " + PortName };
@@ -118,7 +123,19 @@ namespace System.IO.Ports
             if (s.reader != Thread.CurrentThread)
                 s.reader.Join(2000);
             lock (writeLock)
-                s.stream.Dispose();
+            {
+                foreach (var stream in new[] { s.writer, s.stream })
+                {
+                    try
+                    {
+                        stream.Dispose();
+                    }
+                    catch (IOException)
+                    {
+                        // The far end is gone (device unplugged): what was left unwritten is dropped.
+                    }
+                }
+            }
             lock (buffer)
                 Monitor.PulseAll(buffer);
         }
@@ -158,8 +175,8 @@ namespace System.IO.Ports
                 var s = session;
                 if (s == null)
                     throw new InvalidOperationException("The port is closed.");
-                s.stream.Write(data, offset, count);
-                s.stream.Flush();
+                s.writer.Write(data, offset, count);
+                s.writer.Flush();
             }
         }
     }

@@ -26,7 +26,7 @@ class Engraver
     readonly object gate = new object();
     readonly List<byte> input = new List<byte>();
     readonly byte[] flash = Enumerable.Repeat((byte)0x00, 0x10000).ToArray();
-    FileStream link;
+    Stream link;
     string port;
     byte model;
     int major, minor;
@@ -54,6 +54,11 @@ class Engraver
                 default: throw new ArgumentException("unknown option " + args[i]);
             }
         }
+        // Answer once into nothing first, so that the first real answer is not slowed by the JIT:
+        // the program waits only 50 ms for it.
+        e.link = Stream.Null;
+        e.input.AddRange(Probe.Concat(SecondQuery));
+        while (e.input.Count > 0 && e.Step()) { }
         e.state = e.broken ? State.WaitSync : State.Firmware;
         e.link = new FileStream(args[0], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
         new Thread(e.ReadLink) { IsBackground = true }.Start();

@@ -49,7 +49,7 @@ namespace FirmwareCenter.Tests
                 try
                 {
                     Ui.Run(() => Ui.Field<Button>(form, "button_connect").PerformClick());
-                    Assert.True(Ui.WaitFor(() => Ui.Field<Label>(form, "label_device").Text.Contains(name)));
+                    Assert.True(Ui.WaitFor(() => Ui.Field<Label>(form, "label_device").Text.Contains(name)), Ui.Run(() => Ui.Field<Label>(form, "label_big").Text));
                     Assert.Equal(panels, Ui.Run(() => form.Controls.OfType<UpdatePanel>().Count()));
                     if (panels == 0)
                         Assert.Equal("There is nothing to update for your device.", Ui.Run(() => Ui.Field<Label>(form, "label_big").Text));

@@ -27,6 +27,8 @@ namespace FirmwareCenter.Tests
             var ready = new ManualResetEvent(false);
             var thread = new Thread(() =>
             {
+                // What a window's handler throws after its test has ended must not stop this thread.
+                Application.ThreadException += (s, e) => Console.WriteLine("UI thread: " + e.Exception.Message);
                 control = new Control();
                 control.CreateControl();
                 var handle = control.Handle;
