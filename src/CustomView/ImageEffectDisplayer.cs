@@ -9,7 +9,7 @@ namespace CustomView
     /// <summary>
     /// Panel showing three processed previews of one image side by side, each with its own slider:
     /// black-and-white threshold, edge and dither. Clicking a preview rebuilds that effect from the
-    /// full-size data and raises OnImageChosen with a new 16-bit RGB565 bitmap the handler
+    /// full-size data and raises OnImageChosen with a new BitmapHelper.Rgb565 bitmap the handler
     /// receives.
     /// </summary>
     public class ImageEffectDisplayer : System.Windows.Forms.Panel
@@ -139,14 +139,14 @@ namespace CustomView
             if (cells[0].Contains(e.Location))
             {
                 Bitmap bg = BitmapHelper.CreatBinaryImage(fullData, tracks[0].Value);
-                Bitmap bg2 = BitmapHelper.CreatBitmapWithBitmap(bg, 1, PixelFormat.Format16bppRgb565);
+                Bitmap bg2 = BitmapHelper.CreatBitmapWithBitmap(bg, 1, BitmapHelper.Rgb565);
                 bg?.Dispose();
                 OnImageChosen?.Invoke(bg2);
             }
             if (cells[1].Contains(e.Location))
             {
                 Bitmap eg = BitmapHelper.CreatEdgeeeImage(BitmapHelper.CreateGossBypassData(fullData), tracks[1].Value);
-                Bitmap eg2 = BitmapHelper.CreatBitmapWithBitmap(eg, 1, PixelFormat.Format16bppRgb565);
+                Bitmap eg2 = BitmapHelper.CreatBitmapWithBitmap(eg, 1, BitmapHelper.Rgb565);
                 eg?.Dispose();
                 OnImageChosen?.Invoke(eg2);
             }
@@ -155,7 +155,7 @@ namespace CustomView
             if (cells[2].Contains(e.Location) && !binaryImage)
             {
                 Bitmap dg = BitmapHelper.CreatDitherImage(fullData, tracks[2].Value);
-                Bitmap dg2 = BitmapHelper.CreatBitmapWithBitmap(dg, 1, PixelFormat.Format16bppRgb565);
+                Bitmap dg2 = BitmapHelper.CreatBitmapWithBitmap(dg, 1, BitmapHelper.Rgb565);
                 dg?.Dispose();
                 OnImageChosen?.Invoke(dg2);
             }

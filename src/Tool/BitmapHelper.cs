@@ -9,6 +9,15 @@ namespace Tool
 {
     public static class BitmapHelper
     {
+        /// <summary>
+        /// The 16-bit format of the images handed to carving. Mono's libgdiplus can neither lock
+        /// nor draw on Format16bppRgb565 bitmaps, so off Windows the same images are 24-bit RGB.
+        /// </summary>
+#if WINDOWS
+        public const PixelFormat Rgb565 = PixelFormat.Format16bppRgb565;
+#else
+        public const PixelFormat Rgb565 = PixelFormat.Format24bppRgb;
+#endif
         //静态成员：判断字符串占用空间大小
         private static Bitmap bitmapForGraphics;
         /// <summary>
@@ -53,7 +62,7 @@ namespace Tool
         /// <summary>
         /// 缩放图像
         /// </summary>
-        public static Bitmap CreatBitmapWithBitmap(Bitmap source, float zoom = 1, PixelFormat pixelFormat = PixelFormat.Format16bppRgb565)
+        public static Bitmap CreatBitmapWithBitmap(Bitmap source, float zoom = 1, PixelFormat pixelFormat = Rgb565)
         {
             // The size is truncated, so a zoom below 1 can produce a zero width or height, and the
             // Bitmap constructor throws.
@@ -87,18 +96,19 @@ namespace Tool
             BitmapData imgData = bitmap.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, bitmap.PixelFormat);
             unsafe
             {
-                int i = 0;
-                // Compares whole 32-bit words including row padding, so it depends on the padding
-                // also being all 1s. Bitmaps not filled by CreatBlankBitmap may report false even
-                // when every pixel is white.
-                int len = imgData.Stride * imgData.Height / 4;
-                uint* ptr = (uint*)imgData.Scan0;
-                for (; i < len; i++)
+                // Compares the pixel bytes of each row, not the row padding, which GDI+ need not
+                // keep (libgdiplus does not).
+                int rowBytes = w * Image.GetPixelFormatSize(bitmap.PixelFormat) / 8;
+                byte* ptr = (byte*)imgData.Scan0;
+                for (int y = 0; y < h; y++)
                 {
-                    if (ptr[i] != 0xffffffff)
+                    for (int x = 0; x < rowBytes; x++)
                     {
-                        bitmap.UnlockBits(imgData);
-                        return false;
+                        if (ptr[y * imgData.Stride + x] != 0xff)
+                        {
+                            bitmap.UnlockBits(imgData);
+                            return false;
+                        }
                     }
                 }
             }
@@ -408,7 +418,7 @@ namespace Tool
             SizeF sizeF = graphicsStatic.MeasureString(s, font);
             // The measured size is truncated to int, and an empty string can measure 0 wide, which
             // makes the Bitmap constructor throw.
-            Bitmap bitmap = CreatBlankBitmap((int)sizeF.Width, (int)sizeF.Height, PixelFormat.Format16bppRgb565);
+            Bitmap bitmap = CreatBlankBitmap((int)sizeF.Width, (int)sizeF.Height, Rgb565);
             Graphics g = Graphics.FromImage(bitmap);
 
             g.DrawString(s, font, Brushes.Black, 0, 0);
@@ -543,7 +553,7 @@ namespace Tool
             // The crop is scaled to fit sizeLimit and never enlarged. leaveWhiteEdge adds that
             // many white pixels on each side, outside the scaled area.
             zoom = sizeLimit == null ? 1 : MathHelper.Min(sizeLimit.Value.Width / (float)rectangle.Width, sizeLimit.Value.Height / (float)rectangle.Height, 1f);
-            bitmap = CreatBlankBitmap((int)(rectangle.Width * zoom) + leaveWhiteEdge * 2, (int)(rectangle.Height * zoom) + leaveWhiteEdge * 2, PixelFormat.Format16bppRgb565);
+            bitmap = CreatBlankBitmap((int)(rectangle.Width * zoom) + leaveWhiteEdge * 2, (int)(rectangle.Height * zoom) + leaveWhiteEdge * 2, Rgb565);
             Graphics g = Graphics.FromImage(bitmap);
             g.DrawImage(
                 source,
@@ -571,7 +581,8 @@ namespace Tool
 
             int w = bitmap.Width;
             int h = bitmap.Height;
-            BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, Rgb565);
+            int bytesPerPixel = Image.GetPixelFormatSize(Rgb565) / 8;
             byte* ptr = (byte*)bitmapData.Scan0;
             for (int y = 0; y < h; y++)
             {
@@ -582,14 +593,14 @@ namespace Tool
                     // first, so the data can be consumed in a back-and-forth scan.
                     if (y % 2 == 0)
                     {
-                        // Only the low byte of each 565 pixel is tested; a 0 there marks a dark
+                        // Only the low byte of each pixel (blue) is tested; a 0 there marks a dark
                         // pixel to carve.
-                        if (ptr[y * bitmapData.Stride + x * 2] == 0x00)
+                        if (ptr[y * bitmapData.Stride + x * bytesPerPixel] == 0x00)
                             data[y * length + x / 8] |= (byte)(128 >> (x % 8));
                     }
                     else
                     {
-                        if (ptr[y * bitmapData.Stride + x * 2] == 0x00)
+                        if (ptr[y * bitmapData.Stride + x * bytesPerPixel] == 0x00)
                             data[(y + 1) * length - x / 8 - 1] |= (byte)(1 << (x % 8));
                     }
                 }

@@ -70,7 +70,9 @@ namespace FirmwareCenter.Tests
         }
 
         public static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+            owner is Type type
+                ? (T)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null)
+                : (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 
         static Form MessageBoxForm() => OpenForms().LastOrDefault(f => f.GetType().Name == "MessageBoxForm");
 
