@@ -46,9 +46,10 @@ namespace FirmwareCenter.Tests
         [Fact]
         public void NewerVersionIsOfferedAndItsLinkHandedToTheBrowser()
         {
+            // The stand-in config of stubs/, as the README serves it.
             // Mono cannot hand a URL to a browser: Process.Start throws, and the handler says so.
             Assert.Equal("update of this software is avaiable, do you want to download? / Decode failed.",
-                CheckUpdate(Remote(true, 3, "http://update-server.example/FirmwareCenter_V1.2.zip")));
+                CheckUpdate(System.IO.File.ReadAllText(System.IO.Path.Combine(Engraver.RepoRoot, "stubs", "config_v2.json"))));
         }
 
         [Theory]
