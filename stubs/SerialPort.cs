@@ -11,16 +11,8 @@ namespace System.IO.Ports
 {
     public enum Parity { None, Odd, Even, Mark, Space }
 
-    public enum SerialData { Chars = 1, Eof = 2 }
-
     public class SerialDataReceivedEventArgs : EventArgs
     {
-        public SerialDataReceivedEventArgs(SerialData eventType)
-        {
-            EventType = eventType;
-        }
-
-        public SerialData EventType { get; }
     }
 
     public delegate void SerialDataReceivedEventHandler(object sender, SerialDataReceivedEventArgs e);
@@ -108,7 +100,7 @@ namespace System.IO.Ports
                         buffer.Add(chunk[i]);
                     Monitor.PulseAll(buffer);
                 }
-                DataReceived?.Invoke(this, new SerialDataReceivedEventArgs(SerialData.Chars));
+                DataReceived?.Invoke(this, new SerialDataReceivedEventArgs());
             }
         }
 

@@ -10,8 +10,8 @@ namespace Tool
     public static class BitmapHelper
     {
         /// <summary>
-        /// The 16-bit format of the images handed to carving. Mono's libgdiplus can neither lock
-        /// nor draw on Format16bppRgb565 bitmaps, so off Windows the same images are 24-bit RGB.
+        /// The format of the images handed to carving: RGB565 on Windows. Mono's libgdiplus can
+        /// neither lock nor draw on Format16bppRgb565 bitmaps, so off Windows they are 24-bit RGB.
         /// </summary>
 #if WINDOWS
         public const PixelFormat Rgb565 = PixelFormat.Format16bppRgb565;

@@ -7,15 +7,13 @@ namespace FirmwareCenter.Tests
 {
     public class DetectTests
     {
-        static Form1 ShowMainWindow() => Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
-
         [Fact]
         public void DetectShowsTheMachineAndOnePanelPerPack()
         {
             Ui.NewWorkDir();
             using (new Engraver("COM3", "23 6.2"))
             {
-                var form = ShowMainWindow();
+                var form = Ui.ShowMainWindow();
                 try
                 {
                     Ui.Run(() => Ui.Field<Button>(form, "button_connect").PerformClick());
@@ -45,7 +43,7 @@ namespace FirmwareCenter.Tests
             Ui.NewWorkDir();
             using (new Engraver("COM3", engraver))
             {
-                var form = ShowMainWindow();
+                var form = Ui.ShowMainWindow();
                 try
                 {
                     Ui.Run(() => Ui.Field<Button>(form, "button_connect").PerformClick());
@@ -69,7 +67,7 @@ namespace FirmwareCenter.Tests
             using (new RawDevice("COM5", new byte[] { 0xff, 0x02, 99, 0x01 }))
             {
                 System.Diagnostics.Process.Start("ln", "-s /nonexistent-pty " + System.IO.Path.Combine(dir, "COM6")).WaitForExit();
-                var form = ShowMainWindow();
+                var form = Ui.ShowMainWindow();
                 var combo = Ui.Field<ComboBox>(form, "comboBox1");
                 var big = Ui.Field<Label>(form, "label_big");
                 try

@@ -34,7 +34,7 @@ namespace FirmwareCenter.Tests
         /// <summary>Main window, Detect, then Flash on the panel for the given version and START.</summary>
         FormUpgradeNew FlashFromMainWindow(string packVersion)
         {
-            main = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
+            main = Ui.ShowMainWindow();
             Ui.Run(() => Ui.Field<Button>(main, "button_connect").PerformClick());
             Assert.True(Ui.WaitFor(() => main.Controls.OfType<UpdatePanel>().Any()));
             var panel = Ui.Run(() => main.Controls.OfType<UpdatePanel>().Single(p => Ui.Field<RichTextBox>(p, "richTextBox1").Text.StartsWith("Firmware " + packVersion)));
@@ -75,6 +75,8 @@ namespace FirmwareCenter.Tests
                 Assert.True(Ui.WaitFor(() => Upgrade() == null));
                 Assert.Equal("{\"ispInfo\":{\"failed\":false,\"deviceName\":\"BRALADEX MASTER 2\",\"log\":\"success\"}}", File.ReadAllText(ConfigFile));
                 AssertFlashed("COM3", Resources.bin_master_7_1, Resources.master_eeprom);
+                // The eeprom is erased at the next flash unless asked not to.
+                Assert.Equal(255, File.ReadAllBytes(Path.Combine(dir, "COM3.option"))[37]);
                 Assert.Contains("Booting", Get<TextBox>(upgrade, "textBox1").Text);
             }
         }
@@ -141,7 +143,7 @@ namespace FirmwareCenter.Tests
         [Fact]
         public void NoDeviceOnTheLink()
         {
-            main = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
+            main = Ui.ShowMainWindow();
             var upgrade = Ui.Run(() => new FormUpgradeNew("BRALADEX MASTER 2", "6.2", "firmware 7.1"));
             Ui.Run(() => upgrade.SetDownloadContent("COM3", Resources.bin_master_7_1, Resources.master_eeprom, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }));
             Ui.Post(() => upgrade.ShowDialog());

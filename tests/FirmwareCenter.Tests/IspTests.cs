@@ -60,17 +60,6 @@ namespace FirmwareCenter.Tests
         }
 
         [Fact]
-        public void ErasesEepromNextTimeUnlessAskedNotTo()
-        {
-            using (new Engraver("COM3", "23 6.2 --bootloader"))
-            {
-                Start(new IspConfig { code = Random(512, 4) });
-                Assert.True(result.Task.Wait(10000));
-            }
-            Assert.Equal(255, File.ReadAllBytes(Path.Combine(dir, "COM3.option"))[37]);
-        }
-
-        [Fact]
         public void DetectingTheChipOnlyWritesNothing()
         {
             using (new Engraver("COM3", "23 6.2 --bootloader"))

@@ -15,7 +15,7 @@ namespace FirmwareCenter.Tests
         {
             var dir = Ui.NewWorkDir();
             File.WriteAllText(Path.Combine(dir, "COM3"), "");
-            var form = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
+            var form = Ui.ShowMainWindow();
             try
             {
                 Assert.Equal(new[] { "COM3" }, Ports(form));

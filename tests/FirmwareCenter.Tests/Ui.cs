@@ -60,6 +60,8 @@ namespace FirmwareCenter.Tests
             return false;
         }
 
+        public static Form1 ShowMainWindow() => Run(() => { var f = new Form1(); f.Show(); return f; });
+
         /// <summary>A new empty working folder, which the stand-ins read COM links from.</summary>
         public static string NewWorkDir()
         {

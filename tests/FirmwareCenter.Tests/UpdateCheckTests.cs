@@ -15,7 +15,7 @@ namespace FirmwareCenter.Tests
         static string CheckUpdate(string body, DialogResult answer = DialogResult.OK)
         {
             Ui.NewWorkDir();
-            var form = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
+            var form = Ui.ShowMainWindow();
             try
             {
                 using (var server = body == null ? null : new WebServer("http://update-server.example:80/"))
