@@ -216,10 +216,10 @@ namespace BRALADEX
                 else
                 {
                     // Longer replies carry the control version in data[3] and a format marker in
-                    // data[4]; only 1 and 1 are decoded.
+                    // data[4]; only 1 and 1, in a reply of 8 bytes or more, are decoded.
                     if (data[3] == 1)
                     {
-                        if (data[4] == 1)
+                        if (data.Length >= 8 && data[4] == 1)
                         {
                             if (closePortWhenSuccess)
                                 serial.Close();
@@ -234,10 +234,7 @@ namespace BRALADEX
                         }
                         else
                         {
-                            // Closes only when the caller asked for it, even though this branch
-                            // reports failure.
-                            if (closePortWhenSuccess)
-                                serial.Close();
+                            serial.Close();
                             action?.Invoke(ConnectEvent.VerifyFailed);
                             return (false, "Unsupport response data, please update your software.",
                                 "response:" + data.ToString(ToStringHelper.DispType.Hex, " "), null);
@@ -245,8 +242,7 @@ namespace BRALADEX
                     }
                     else
                     {
-                        if (closePortWhenSuccess)
-                            serial.Close();
+                        serial.Close();
                         action?.Invoke(ConnectEvent.VerifyFailed);
                         return (false,
                             "Unsupport response data(control version not support), please update your software.",

@@ -102,6 +102,7 @@ namespace FirmwareCenter.Tests
         [InlineData("ff 02 17 02 01 06 02 00", false, "Unsupport response data(control version not support), please update your software.")]
         [InlineData("ff 02 17 01 02 06 02 00", false, "Unsupport response data, please update your software.")]
         [InlineData("fe 02 17 01 01 06 02 00", false, "Wrong response data.")]
+        [InlineData("ff 02 17 01 01 06", false, "Unsupport response data, please update your software.")]
         [InlineData("ff 02 15 01|ff aa 08", false, "Second respons error.")]
         public async System.Threading.Tasks.Task DetecDeviceDecodesEachReplyForm(string replies, bool success, string versionOrReason)
         {
