@@ -289,10 +289,10 @@ namespace CustomView{
         
         /// <summary>
         /// A resize rebuilds the layout, and that resets the frame around the image, dropping the
-        /// user's frame.
+        /// user's frame. Shrunk to nothing (a minimized window), the layout is kept.
         /// </summary>
         protected override void OnSizeChanged(EventArgs e){
-            if(bitmapSource==null)return;
+            if(bitmapSource==null||Width==0||Height==0)return;
             LoadImage(bitmapSource);
         }
         

@@ -135,6 +135,7 @@ namespace CustomView
         protected override void OnMouseClick(MouseEventArgs e)
         {
             base.OnMouseClick(e);
+            if (bitmap == null) return;
 
             if (cells[0].Contains(e.Location))
             {

@@ -100,7 +100,9 @@ namespace CustomView{
             roundPath.AddArc(a, 90, 90);//左下角绘制90至180度的曲线
             roundPath.CloseFigure();//闭合曲线
 
+            form.Region?.Dispose();
             form.Region = new Region(roundPath);//创建圆角矩形窗口
+            roundPath.Dispose();
 
             form.Show();
             form.Visible = true;
@@ -109,15 +111,15 @@ namespace CustomView{
             list[0].Item1.Focus();
 
             // The animation runs off the UI thread. Every change to the form is posted with
-            // BeginInvoke on the caller's form.
+            // BeginInvoke on the notice's own form, which outlives the caller's.
             dispTask = new Task(()=>{
                 {
                     for(var i=0;i<=100;i+=3){//播放上浮动画
-                        // Stops once the caller's handle is gone, leaving the notice as it was
-                        // last drawn.
-                        if(!list[0].Item1.IsHandleCreated)return;//如果发起召唤的窗口已经被释放则取消动画
-                        var action=new Action(()=>{form.Location=new Point(X,Y+(100-i));});
-                        list[0].Item1.BeginInvoke(action);
+                        // Stops once the caller's handle is gone; the notice still ends below.
+                        if(!list[0].Item1.IsHandleCreated)break;//如果发起召唤的窗口已经被释放则取消动画
+                        var k=i;
+                        var action=new Action(()=>{form.Location=new Point(X,Y+(100-k));});
+                        form.BeginInvoke(action);
                         Thread.Sleep(1);
                     }
                 }
@@ -125,9 +127,10 @@ namespace CustomView{
 
                 {
                     for(var i=100;i>0;i-=1){//播放淡出动画
-                        if(!list[0].Item1.IsHandleCreated)return;
-                        var action=new Action(()=>{form.Opacity=i/100.0f;});
-                        list[0].Item1.BeginInvoke(action);
+                        if(!list[0].Item1.IsHandleCreated)break;
+                        var k=i;
+                        var action=new Action(()=>{form.Opacity=k/100.0f;});
+                        form.BeginInvoke(action);
                         Thread.Sleep(1);//总延时100ms
                     }
                 }
@@ -136,12 +139,11 @@ namespace CustomView{
                     // Removing the shown entry and starting the next one both run on the UI
                     // thread, one after the other.
                     var action=new Action(()=>{//终结
-                        if(!list[0].Item1.IsHandleCreated)return;
                         form.Visible = false;
                         list.RemoveAt(0);
                         if(list.Count!=0)Next();
                 });
-                    list[0].Item1.BeginInvoke(action);
+                    form.BeginInvoke(action);
                 }
             }); 
             dispTask.Start();

@@ -67,8 +67,14 @@ namespace FirmwareCenter.Tests
             var cut = Ui.Run(() => cutter.GetImage(new Size(100, 100), false));
             Assert.Equal(new Size(100, 75), cut.Size);       // the black block, white edges removed, fitted
             Assert.Equal(0, cut.GetPixel(50, 37).R);
+            // Shrunk to nothing, as in a minimized window, the frame still cuts the same; back at
+            // its size, laid out again.
+            Ui.Run(() => cutter.Height = 0);
+            Assert.Equal(new Size(100, 75), Ui.Run(() => cutter.GetImage(new Size(100, 100), false)).Size);
+            Ui.Run(() => cutter.Height = 400);
+            Assert.Equal(new Rectangle(38, 88, 425, 225), Frame());
 
-            Drag(cutter, 450, 290, 150, 170);
+            Drag(cutter, 463, 313, 150, 170);
             Drag(cutter, 120, 150, 20, 10);                  // moved off the image
             Assert.Null(Ui.Run(() => cutter.GetImage(new Size(100, 100), false)));
         }
@@ -79,6 +85,7 @@ namespace FirmwareCenter.Tests
             var shown = Place(new ImageEffectDisplayer(), 664, 300);
             var chosen = new List<Bitmap>();
             shown.OnImageChosen += chosen.Add;
+            Mouse(shown, "OnMouseClick", MouseButtons.Left, 30, 30);   // nothing loaded yet
             Ui.Run(() => shown.LoadImage(BitmapTests.Gradient(300, 200)));
             var cells = Ui.Run(() => Ui.Field<Rectangle[]>(shown, "cells"));
             Assert.Equal(new[] { 16, 232, 448 }, cells.Select(c => c.X));
@@ -154,6 +161,13 @@ namespace FirmwareCenter.Tests
             var title = Ui.Field<Label>(typeof(Toast), "labelTitle");
             Assert.Equal(("Warning", "first"), Ui.Run(() => (title.Text, Ui.Field<Label>(typeof(Toast), "labelMessage").Text)));
             Assert.True(Ui.WaitFor(() => title.Text == "Error"));
+            Assert.True(Ui.WaitFor(() => !toast.Visible, 5000));
+            // A notice whose caller is closed while it shows still ends, and the next one appears.
+            var caller = Ui.Run(() => { var f = new Form(); f.Show(); return f; });
+            Ui.Run(() => Toast.Show(caller, Toast.MsgType.Message, "gone", 0.2f));
+            Ui.Run(() => caller.Dispose());
+            Ui.Run(() => Toast.Show(form, Toast.MsgType.Warning, "next", 0.2f));
+            Assert.True(Ui.WaitFor(() => Ui.Field<Label>(typeof(Toast), "labelMessage").Text == "next", 5000));
             Assert.True(Ui.WaitFor(() => !toast.Visible, 5000));
 
             var cells = new List<ListViewItem> { new ListViewItem(new[] { "COM3", "MASTER 2" }) };
