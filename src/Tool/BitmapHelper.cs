@@ -548,6 +548,8 @@ namespace Tool
             source.UnlockBits(bitmapData);
             if (rectangle.Width <= 0 || rectangle.Height <= 0)
             {
+                if (dispose)
+                    source.Dispose();
                 return null;
             }
             // The crop is scaled to fit sizeLimit and never enlarged. leaveWhiteEdge adds that

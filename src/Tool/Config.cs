@@ -98,10 +98,16 @@ namespace Tool
             // fully empty.
             FileStream fileStream = new FileStream(fileName, FileMode.Create);
             StreamWriter sw = new StreamWriter(fileStream);
-            sw.Write(GetAllConfig());
-            sw.Flush();
-            sw.Close();
-            fileStream.Close();
+            try
+            {
+                sw.Write(GetAllConfig());
+                sw.Flush();
+            }
+            finally
+            {
+                sw.Close();
+                fileStream.Close();
+            }
         }
 
         /// <summary>

@@ -16,8 +16,10 @@ namespace Tool
         public static string GetAddress(Object o)
         {
             // Returns the value of the GCHandle, not where the object lives in memory. The handle
-            // is never freed, so every call leaks one handle.
-            IntPtr ptr = GCHandle.ToIntPtr(GCHandle.Alloc(o, GCHandleType.WeakTrackResurrection));
+            // is freed before returning.
+            GCHandle handle = GCHandle.Alloc(o, GCHandleType.WeakTrackResurrection);
+            IntPtr ptr = GCHandle.ToIntPtr(handle);
+            handle.Free();
             return "0x" + ptr.ToString("X");
         }
     }

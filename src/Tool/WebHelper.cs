@@ -8,10 +8,9 @@ namespace Tool
     public static class WebHelper
     {
         /// <summary>
-        /// One WebClient is shared by every method here. WebClient does not allow overlapping
-        /// requests, so concurrent calls can fail and are then reported as failures.
+        /// Each call gets its own WebClient, since WebClient does not allow overlapping requests.
         /// </summary>
-        private static Lazy<WebClient> webClient = new Lazy<WebClient>();
+        private static WebClient webClient => new WebClient();
 
         /// <summary>
         /// 在线下载字符串文字，失败返回空字符串
@@ -24,7 +23,7 @@ namespace Tool
             try
             {
                 // Any error is swallowed, so an empty response and a failed download both give "".
-                content = webClient.Value.DownloadString(url);
+                content = webClient.DownloadString(url);
             }
             catch
             {
@@ -42,7 +41,7 @@ namespace Tool
             string content = "";
             try
             {
-                var task = webClient.Value.DownloadStringTaskAsync(url);
+                var task = webClient.DownloadStringTaskAsync(url);
                 // If the await throws, the catch turns the fault into "". After it succeeds,
                 // reading Result does not block.
                 await task;
@@ -66,7 +65,7 @@ namespace Tool
             {
                 // A failure may leave a partial file at localPath, and the method only returns
                 // false.
-                webClient.Value.DownloadFile(remotePath, localPath);
+                webClient.DownloadFile(remotePath, localPath);
                 return true;
             }
             catch
@@ -85,7 +84,7 @@ namespace Tool
         {
             try
             {
-                Byte[] responseArray = webClient.Value.UploadFile(remotePage, "POST", localFileName);
+                Byte[] responseArray = webClient.UploadFile(remotePage, "POST", localFileName);
                 // The server response is decoded as UTF-8 no matter what charset it declares.
                 return (true, Encoding.UTF8.GetString(responseArray));
             }

@@ -118,6 +118,8 @@ namespace FirmwareCenter.Tests
                 server.Body = "配置 ok";
                 Assert.Equal("配置 ok", WebHelper.DownloadString(server.Url + "a.json"));
                 Assert.Equal("配置 ok", WebHelper.DownloadStringAsync(server.Url + "a.json").Result);
+                // Two downloads at once both get the content.
+                Assert.Equal(new[] { "配置 ok", "配置 ok" }, System.Threading.Tasks.Task.WhenAll(WebHelper.DownloadStringAsync(server.Url + "a.json"), WebHelper.DownloadStringAsync(server.Url + "a.json")).Result);
                 Assert.True(WebHelper.DownloadFile(server.Url + "a.json", "got.json"));
                 Assert.Equal("配置 ok", File.ReadAllText("got.json"));
                 File.WriteAllText("up.txt", "上传 data");
