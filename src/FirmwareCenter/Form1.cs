@@ -56,10 +56,10 @@ namespace FirmwareCenter
             //检测本地ISP信息文件
             try
             {
-                // If the file is absent, localConfig keeps its default.
+                // If the file is absent, empty or null, localConfig keeps its default.
                 if (System.IO.File.Exists("C:\\BRALADEX\\config.json"))
                 {
-                    localConfig = JsonConvert.DeserializeObject<BRALADEX.LocalConfig>(System.IO.File.ReadAllText("C:\\BRALADEX\\config.json"));
+                    localConfig = JsonConvert.DeserializeObject<BRALADEX.LocalConfig>(System.IO.File.ReadAllText("C:\\BRALADEX\\config.json")) ?? localConfig;
                 }
             }
             catch
@@ -160,10 +160,11 @@ namespace FirmwareCenter
             label_device.Text = "Your device: " + device.name + "  Firmware version: " + device.firmVerName;
 
 
-            // Old panels are removed first so repeated detections don't stack them.
+            // Old panels are removed and disposed first so repeated detections don't stack them.
             foreach (var item in updatePanels)
             {
                 this.Controls.Remove(item);
+                item.Dispose();
             }
             updatePanels.Clear();
 
@@ -175,19 +176,19 @@ namespace FirmwareCenter
                 // image; the others pass null.
                 updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 5.0", 5f, Resources.comment_v5_0, Resources.bin_master_5_0, null, new byte[] { 0xaa, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
                 updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 6.2", 6.2f, Resources.comment_v6_2, Resources.bin_master_6_2, null, new byte[] { 0xaa, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
-                updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 7.1", 6.2f, Resources.comment_v7_1, Resources.bin_master_7_1, Resources.master_eeprom, new byte[] { 0xaa, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
+                updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 7.1", 7.1f, Resources.comment_v7_1, Resources.bin_master_7_1, Resources.master_eeprom, new byte[] { 0xaa, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
             }
             // Models are distinct, so at most one of these blocks adds panels.
             if (device.model == Model.MASTER_1)
             {
                 updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 5.0", 5f, Resources.comment_v5_0, Resources.bin_master_5_0, null, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
                 updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 6.2", 6.2f, Resources.comment_v6_2, Resources.bin_master_6_2, null, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
-                updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 7.1", 6.2f, Resources.comment_v7_1, Resources.bin_master_7_1, Resources.master_eeprom, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
+                updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 7.1", 7.1f, Resources.comment_v7_1, Resources.bin_master_7_1, Resources.master_eeprom, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
             }
             if (device.model == Model.MASTER_2)
             {
                 updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 6.2", 6.2f, Resources.comment_v6_2, Resources.bin_master_6_2, null, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
-                updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 7.1", 6.2f, Resources.comment_v7_1, Resources.bin_master_7_1, Resources.master_eeprom, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
+                updatePanels.Add(new UpdatePanel(new UpdatePack("firmware 7.1", 7.1f, Resources.comment_v7_1, Resources.bin_master_7_1, Resources.master_eeprom, new byte[] { 0xff, 0xaa, 0xaa, 0xaa }), OnUpdatePanelButtonClick));
             }
             // Any other model, or MASTER_OLD at another version, gets no panels.
             if (updatePanels.Count == 0)

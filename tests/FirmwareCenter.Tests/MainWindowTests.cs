@@ -15,10 +15,12 @@ namespace FirmwareCenter.Tests
         {
             var dir = Ui.NewWorkDir();
             File.WriteAllText(Path.Combine(dir, "COM3"), "");
+            File.WriteAllText(Path.Combine(dir, "C:\\BRALADEX\\config.json"), "");   // an empty saved state
             var form = Ui.ShowMainWindow();
             try
             {
                 Assert.Equal(new[] { "COM3" }, Ports(form));
+                Assert.False(Form1.localConfig.ispInfo.failed);
                 Assert.Equal("COM3", Ui.Run(() => Ui.Field<ComboBox>(form, "comboBox1").Text));
 
                 File.WriteAllText(Path.Combine(dir, "COM7"), "");
