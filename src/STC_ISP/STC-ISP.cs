@@ -249,8 +249,8 @@ namespace STC_ISP
             if (data[4] == 0x30 && data[5] == 0x50)
             {
                 runningTask0x7E.Stop();
-                // The measured value counts in units of the 57600 detect rate.
-                events.OnInfoChange($"Target MCU freqency:{(data[18] * 256 + data[19]) * 57600}Hz" + "\r\n");
+                // The measured value counts in units of the 57600 detect rate, divided per chip.
+                events.OnInfoChange($"Target MCU freqency:{(data[18] * 256 + data[19]) * 57600 / config.targetMCU.timeMeasureDiv}Hz" + "\r\n");
                 if (config.deceteMcuOnly)
                 {
                     events.OnStatusChange(IspResult.success, FailReason.NULL);

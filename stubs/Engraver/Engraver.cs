@@ -266,7 +266,7 @@ class Engraver
     {
         var p = new byte[42];
         p[0] = 0x50;
-        int count = (int)Math.Round(24e6 / 57600);
+        int count = (int)Math.Round(24e6 * 2 / 57600);   // in units of 57600/2 Hz, as the trial counts
         p[13] = (byte)(count >> 8);
         p[14] = (byte)count;
         p[20] = (byte)(mcu >> 8);

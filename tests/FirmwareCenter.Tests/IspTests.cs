@@ -68,7 +68,7 @@ namespace FirmwareCenter.Tests
                 Assert.True(result.Task.Wait(10000));
                 Assert.Equal((IspResult.success, FailReason.NULL), result.Task.Result);
             }
-            Assert.Contains("Target MCU freqency:24019200Hz", Log());
+            Assert.Contains("Target MCU freqency:23990400Hz", Log());
             Assert.DoesNotContain("Erasing", Log());
             Assert.False(File.Exists(Path.Combine(dir, "COM3.flash")));
         }
