@@ -67,16 +67,20 @@ namespace FirmwareCenter.Tests
             var cut = Ui.Run(() => cutter.GetImage(new Size(100, 100), false));
             Assert.Equal(new Size(100, 75), cut.Size);       // the black block, white edges removed, fitted
             Assert.Equal(0, cut.GetPixel(50, 37).R);
-            // Shrunk to nothing, as in a minimized window, the frame still cuts the same; back at
-            // its size, laid out again.
-            Ui.Run(() => cutter.Height = 0);
-            Assert.Equal(new Size(100, 75), Ui.Run(() => cutter.GetImage(new Size(100, 100), false)).Size);
-            Ui.Run(() => cutter.Height = 400);
-            Assert.Equal(new Rectangle(38, 88, 425, 225), Frame());
 
-            Drag(cutter, 463, 313, 150, 170);
+            Drag(cutter, 450, 290, 150, 170);
             Drag(cutter, 120, 150, 20, 10);                  // moved off the image
             Assert.Null(Ui.Run(() => cutter.GetImage(new Size(100, 100), false)));
+
+            // Shrunk to nothing, as in a minimized window, the frame still cuts the same; given a
+            // size again, laid out again. Off any window, so no late answer of the window system
+            // resizes it between the steps.
+            var apart = Ui.Run(() => new ImageCutter { Size = new Size(500, 400) });
+            Ui.Run(() => apart.LoadImage(BitmapTests.Drawing(1000, 500, new Rectangle(200, 100, 400, 300))));
+            Ui.Run(() => apart.Height = 0);
+            Assert.Equal(new Size(100, 75), Ui.Run(() => apart.GetImage(new Size(100, 100), false)).Size);
+            Ui.Run(() => apart.Height = 300);
+            Assert.Equal(new Rectangle(38, 38, 425, 225), Ui.Run(() => Ui.Field<Rectangle>(apart, "rectCutter")));
         }
 
         [Fact]
