@@ -174,8 +174,8 @@ namespace BRALADEX
             // matching byte.
             if (Enum.IsDefined(typeof(Model), data[2]))
             {
-                // Models 1, 11 and 13 report no firmware version, so firmVer is 0.0.
-                if (data[2] == 1 || data[2] == 11 || data[2] == 13)
+                // The old models report no firmware version, so firmVer is 0.0.
+                if ((Model)data[2] == Model.BLE_OLD || (Model)data[2] == Model.NOR_OLD || (Model)data[2] == Model.LIT_OLD)
                 {
                     if (closePortWhenSuccess)
                         serial.Close();
@@ -183,14 +183,14 @@ namespace BRALADEX
                     Device res = new Device((Model)data[2], 1, 0.0m, 0);
                     return (true, "", "", res);
                 }
-                else if (data[2] == 14)
+                else if ((Model)data[2] == Model.MASTER_OLD)
                 {
                     if (closePortWhenSuccess)
                         serial.Close();
                     action?.Invoke(ConnectEvent.VerifySuccess);
-                    // Model 14 carries its version as a whole number in data[3], so a byte of 5
+                    // MASTER_OLD carries its version as a whole number in data[3], so a byte of 5
                     // gives firmVer 5.
-                    Device res = new Device((Model)data[2], 1, (decimal)data[3], 0);
+                    Device res = new Device((Model)data[2], 1, data[3], 0);
                     return (true, "", "", res);
                 }
                 else if (data.Length == 4)
@@ -203,7 +203,7 @@ namespace BRALADEX
                         if (closePortWhenSuccess)
                             serial.Close();
                         action?.Invoke(ConnectEvent.VerifySuccess);
-                        Device res = new Device((Model)data[2], data[3], (decimal)data2[7], 0);
+                        Device res = new Device((Model)data[2], data[3], data2[7], 0);
                         return (true, "", "", res);
                     }
                     else

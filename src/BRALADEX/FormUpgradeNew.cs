@@ -152,7 +152,7 @@ namespace BRALADEX
                 ispInfo.deviceName = this.deviceName;
                 Form1.localConfig.ispInfo = ispInfo;
                 string json = Newtonsoft.Json.JsonConvert.SerializeObject(Form1.localConfig);
-                File.WriteAllText(@"C:\BRALADEX\config.json", json);
+                File.WriteAllText(Paths.localConfigPath, json);
         }
 
         public void OnStatusChange(IspResult ispResult, FailReason reason)
@@ -161,7 +161,7 @@ namespace BRALADEX
             {
                 // Success clears the failed flag on disk before the form closes; the order matters
                 // because FormClosing blocks while the flag is true.
-                if ((int)ispResult == 0)
+                if (ispResult == IspResult.success)
                 {
                     var ispInfo = new ISP_Info();
                     ispInfo.failed = false;
@@ -169,7 +169,7 @@ namespace BRALADEX
                     ispInfo.log = "success";
                     Form1.localConfig.ispInfo = ispInfo;
                     string json = Newtonsoft.Json.JsonConvert.SerializeObject(Form1.localConfig);
-                    File.WriteAllText(@"C:\BRALADEX\config.json", json);
+                    File.WriteAllText(Paths.localConfigPath, json);
                     MessageBox.Show("Success!", "Message");
                     this.DialogResult = DialogResult.OK;
                     Close();

@@ -57,9 +57,9 @@ namespace FirmwareCenter
             try
             {
                 // If the file is absent, empty or null, localConfig keeps its default.
-                if (System.IO.File.Exists("C:\\BRALADEX\\config.json"))
+                if (System.IO.File.Exists(Paths.localConfigPath))
                 {
-                    localConfig = JsonConvert.DeserializeObject<BRALADEX.LocalConfig>(System.IO.File.ReadAllText("C:\\BRALADEX\\config.json")) ?? localConfig;
+                    localConfig = JsonConvert.DeserializeObject<BRALADEX.LocalConfig>(System.IO.File.ReadAllText(Paths.localConfigPath)) ?? localConfig;
                 }
             }
             catch
@@ -67,7 +67,7 @@ namespace FirmwareCenter
                 // Deleting the unreadable file stops the next start from failing the same way;
                 // localConfig keeps its previous value.
                 MessageBox.Show("Read local config failed.", "BRALADEX", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                System.IO.File.Delete("C:\\BRALADEX\\config.json");
+                System.IO.File.Delete(Paths.localConfigPath);
             }
             //如果升级失败
             if (localConfig.ispInfo.failed)

@@ -412,7 +412,7 @@ namespace STC_ISP
                 if (data[5] == 0x02 && data[6] == 0x54)
                 {
                     // Code writing fills 35% to 95% of the progress bar.
-                    events.OnProgressChange((int)(35 + (float)codeIndex / (float)codeData.Count * 100 * 0.6 + 0.5));
+                    events.OnProgressChange((int)(35 + (float)codeIndex / codeData.Count * 100 * 0.6 + 0.5));
                     if (codeIndex < codeData.Count)
                     {
                         Send_CMD(codeData[codeIndex++]);

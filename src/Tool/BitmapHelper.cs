@@ -80,8 +80,7 @@ namespace Tool
         {
             if (bitmap == null)
                 return false;
-            // 0 is PixelFormat.Undefined.
-            if (bitmap.PixelFormat == 0)
+            if (bitmap.PixelFormat == PixelFormat.Undefined)
                 return false;
             return true;
         }
@@ -342,11 +341,11 @@ namespace Tool
                     //白色背景黑色文字
                     if (Math.Abs(a) + Math.Abs(b) > para)
                     {
-                        ptr[y * stride + x] = (byte)0x00;
+                        ptr[y * stride + x] = 0x00;
                     }
                     else
                     {
-                        ptr[y * stride + x] = (byte)0xff;
+                        ptr[y * stride + x] = 0xff;
                     }
                 }
             }
@@ -355,12 +354,12 @@ namespace Tool
             {
                 // The last row and column have no neighbour to compare with, so they are forced to
                 // white.
-                ptr[(h - 1) * stride + x] = (byte)0xff;
+                ptr[(h - 1) * stride + x] = 0xff;
             }
             //最右列置白
             for (int y = 0; y < h; y++)
             {
-                ptr[y * stride + (w - 1)] = (byte)0xff;
+                ptr[y * stride + (w - 1)] = 0xff;
             }
 
             bitmap.UnlockBits(bitmapData);
