@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using BRALADEX;
-using System.Linq;
 using Newtonsoft.Json;
 using Tool;
 using FirmwareCenter.Properties;
@@ -143,18 +141,16 @@ namespace FirmwareCenter
             label_big.Visible = true;
             label_big.Text = "Please wait...";
 
-            // Item1 is success, Item2 the message on failure, Item4 the detected device.
-            var task = BRALADEX.Device.DetecDevice(comboBox1.Text, true, null, null);
-            await task;
+            var result = await BRALADEX.Device.DetecDevice(comboBox1.Text, true, null, null);
 
             // On failure the previous device and panels are left as they were.
-            if (!task.Result.Item1)
+            if (!result.success)
             {
-                label_big.Text = task.Result.Item2;
+                label_big.Text = result.reason;
                 return;
             }
 
-            device = task.Result.Item4;
+            device = result.device;
 
 
             label_device.Text = "Your device: " + device.name + "  Firmware version: " + device.firmVerName;
@@ -221,11 +217,6 @@ namespace FirmwareCenter
         /// </param> 
         private void OnUpdatePanelButtonClick(UpdatePack updatePack)
         {
-            StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("Your device: " + device.name + "\r\n");
-            stringBuilder.Append("Your device firmware version: " + device.firmVerName + "\r\n");
-            stringBuilder.Append($"Target firmware version: {updatePack.versionCode}\r\n");
-
             FormUpgradeNew formUpgradeNew = new BRALADEX.FormUpgradeNew(device.name, device.firmVerName, updatePack.versionName);
             formUpgradeNew.SetDownloadContent(comboBox1.Text, updatePack.bin, updatePack.eeprom, updatePack.prefix);
             formUpgradeNew.ShowDialog();
@@ -236,10 +227,7 @@ namespace FirmwareCenter
 
         private async void linkLabel_Working_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            var task = Tool.WebHelper.DownloadStringAsync("http://update-server.example/config_v2.json");
-            await task;
-
-            string str = task.Result;
+            string str = await Tool.WebHelper.DownloadStringAsync("http://update-server.example/config_v2.json");
             // An empty result is treated as a failed download.
             if (str == "")
             {

@@ -186,11 +186,10 @@ namespace Tool
                     // Byte 0 of a 24bpp pixel is blue, so the weights work out as 0.11B + 0.59G +
                     // 0.30R, with +50 rounding before dividing by 100. For example B=0, G=255, R=0
                     // gives (15045+50)/100 = 150.
-                    int gR = ptr[i * sourceData.Stride + j * 3] * 11;
-                    int gG = ptr[i * sourceData.Stride + j * 3 + 1] * 59;
-                    byte gB = (byte)(((ptr[i * sourceData.Stride + j * 3 + 2] * 30) + gG + gR + 50) / 100);
+                    int blue = ptr[i * sourceData.Stride + j * 3] * 11;
+                    int green = ptr[i * sourceData.Stride + j * 3 + 1] * 59;
                     // The array is indexed [x, y], unlike the row-by-row loop order.
-                    data[j, i] = gB;
+                    data[j, i] = (byte)(((ptr[i * sourceData.Stride + j * 3 + 2] * 30) + green + blue + 50) / 100);
                 }
             }
             source.UnlockBits(sourceData);

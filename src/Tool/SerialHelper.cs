@@ -27,8 +27,7 @@ namespace Tool
                 {
                     if (queryObj.Properties["Name"].Value != null)
                     {
-                        string temp = queryObj.Properties["Name"].Value.ToString();
-                        comList.Add(temp);
+                        comList.Add(queryObj.Properties["Name"].Value.ToString());
                     }
                 }
             }

@@ -41,11 +41,7 @@ namespace Tool
             string content = "";
             try
             {
-                var task = webClient.DownloadStringTaskAsync(url);
-                // If the await throws, the catch turns the fault into "". After it succeeds,
-                // reading Result does not block.
-                await task;
-                content = task.Result;
+                content = await webClient.DownloadStringTaskAsync(url);
             }
             catch
             {
