@@ -194,13 +194,13 @@ namespace FirmwareCenter
             }
 
 
-            Point updatePanep0 = new Point(12, 57);
+            Point updatePanelOrigin = new Point(12, 57);
             //添加所有的面板
             for (int i = 0; i < updatePanels.Count; i++)
             {
                 // Panels sit side by side with a stride of the first panel's width plus 12. At
                 // width 453 that gives x = 12, 477, 942.
-                updatePanels[i].Location = new Point((updatePanep0.X + i * (updatePanels[0].Width + 12)), updatePanep0.Y);
+                updatePanels[i].Location = new Point((updatePanelOrigin.X + i * (updatePanels[0].Width + 12)), updatePanelOrigin.Y);
                 this.Controls.Add(updatePanels[i]);
             }
             label_big.Visible = false;

@@ -12,7 +12,7 @@ namespace FirmwareCenter
         /// <summary>
         /// Handed back unchanged to the callback when Flash is clicked.
         /// </summary>
-        Form1.UpdatePack grblUpdatePack;
+        Form1.UpdatePack updatePack;
         Action<Form1.UpdatePack> onButtonClick;
 
         public UpdatePanel()
@@ -20,20 +20,20 @@ namespace FirmwareCenter
             InitializeComponent();
         }
 
-        public UpdatePanel(Form1.UpdatePack grblUpdatePack, Action<Form1.UpdatePack> onButtonClick)
+        public UpdatePanel(Form1.UpdatePack updatePack, Action<Form1.UpdatePack> onButtonClick)
         {
             InitializeComponent();
-            this.grblUpdatePack = grblUpdatePack;
+            this.updatePack = updatePack;
             this.onButtonClick = onButtonClick;
 
-            this.richTextBox1.Text = grblUpdatePack.comment;
+            this.richTextBox1.Text = updatePack.comment;
 
         }
 
 
         private void button1_Click(object sender, EventArgs e)
         {
-            onButtonClick(grblUpdatePack);
+            onButtonClick(updatePack);
         }
 
         private void richTextBox1_LinkClicked(object sender, LinkClickedEventArgs e)

@@ -60,7 +60,7 @@ namespace STC_ISP
         private SerialPort serialPort;
         private TimerTask TimerTaskTips;
         private TimerTask TimerTaskIspTimeOut;
-        private KeepRunningTask runningTask0x7E, runningTask0xFE;
+        private KeepRunningTask runningTask0x7F, runningTask0xFE;
 
         private List<byte[]> keyData = new List<byte[]>();
         private List<byte[]> codeData = new List<byte[]>();
@@ -70,7 +70,7 @@ namespace STC_ISP
         private byte[] CMD_GET_START_AND_CENTER_FREQ = new byte[] { 0x00, 0x02, 0x00, 0x00, 0x80, 0x00 };
         private byte[] CMD_SETFREQ = new byte[] { 0x00, 0x0C, 0x89, 0x00, 0x8A, 0x01, 0x8B, 0x02, 0x8C, 0x03, 0x80, 0x00, 0x8E, 0x01, 0x8F, 0x02, 0x90, 0x03, 0x91, 0x00, 0x92, 0x01, 0x93, 0x02, 0x94, 0x03 };
         private byte[] CMD_ISP_Setting = new byte[] { 0x01, 0x00, 0x00, 0xFF, 0xF8, 0x01, 0x8B, 0x81 };
-        private byte[] CMD_UNKNOW = new byte[] { 0x05, 0x00, 0x00, 0x5A, 0xA5 };
+        private byte[] CMD_UNLOCK = new byte[] { 0x05, 0x00, 0x00, 0x5A, 0xA5 };
         private byte[] CMD_ERASER = new byte[] { 0x03, 0x00, 0x00, 0x5A, 0xA5 };
         private byte[] CMD_HARDOPTION = new byte[] { 4, 0, 0, 0x5A, 0xA5, 255, 255, 255, 0, 255, 255, 0, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 0, 255, 0x3D, 9, 0, 0, 143, 1, 1, 255, 255, 255, 255, 255, 139, 191, 247, 255 };
         private byte[] CMD_RUN = new byte[] { 255 };
@@ -181,11 +181,11 @@ namespace STC_ISP
                 }
                 status = Status.detecting;
                 events.OnInfoChange("Detecting...\r\n");
-                runningTask0x7E?.Stop();
-                runningTask0x7E = new KeepRunningTask();
+                runningTask0x7F?.Stop();
+                runningTask0x7F = new KeepRunningTask();
                 // Sends 0x7F every 10 ms until the chip answers, so the chip can sync its baud
                 // rate while it powers up.
-                runningTask0x7E.Run(() =>
+                runningTask0x7F.Run(() =>
                 {
                     try
                     {
@@ -203,7 +203,7 @@ namespace STC_ISP
                 // finished.
                 TimerTaskTips.Run(() =>
                 {
-                    if (!runningTask0x7E.cancelled && config.hint != null)
+                    if (!runningTask0x7F.cancelled && config.hint != null)
                     {
                         events.OnInfoChange(config.hint);
                     }
@@ -248,7 +248,7 @@ namespace STC_ISP
         {
             if (data[4] == 0x30 && data[5] == 0x50)
             {
-                runningTask0x7E.Stop();
+                runningTask0x7F.Stop();
                 // The measured value counts in units of the 57600 detect rate, divided per chip.
                 events.OnInfoChange($"Target MCU freqency:{(data[18] * 256 + data[19]) * 57600 / config.targetMCU.timeMeasureDiv}Hz" + "\r\n");
                 if (config.deceteMcuOnly)
@@ -366,7 +366,7 @@ namespace STC_ISP
                 // Switches to the download speed only after the chip confirms the new setting.
                 serialPort.BaudRate = config.baudRate;
                 events.OnInfoChange("Unlocking...\r\n");
-                Send_CMD(CMD_UNKNOW);
+                Send_CMD(CMD_UNLOCK);
                 events.OnProgressChange(9);
                 TimerTaskIspTimeOut.SetNewTrigTime(1000);
             }
@@ -446,35 +446,35 @@ namespace STC_ISP
             // If the port is closed, the command is dropped without any error.
             if (serialPort.IsOpen)
             {
-                byte[] _data = new byte[data.Length + 8];
-                _data[0] = 0x46;
-                _data[1] = 0xB9;
-                _data[2] = 0x6A;
-                _data[3] = 0x00;
+                byte[] frame = new byte[data.Length + 8];
+                frame[0] = 0x46;
+                frame[1] = 0xB9;
+                frame[2] = 0x6A;
+                frame[3] = 0x00;
                 // The length counts the whole frame except the two header bytes. The checksum
                 // covers bytes 2 through the end of the payload and is stored big-endian before
                 // the 0x16 end byte.
-                _data[4] = (byte)(_data.Length - 2);
+                frame[4] = (byte)(frame.Length - 2);
                 for (int i = 0; i < data.Length; i++)
                 {
-                    _data[i + 5] = data[i];
+                    frame[i + 5] = data[i];
                 }
                 int sum = 0;
-                for (int i = 2; i < _data.Length - 3; i++)
+                for (int i = 2; i < frame.Length - 3; i++)
                 {
-                    sum += _data[i];
+                    sum += frame[i];
                 }
-                _data[_data.Length - 3] = (byte)(sum / 256);
-                _data[_data.Length - 2] = (byte)(sum % 256);
-                _data[_data.Length - 1] = 0x16;
-                serialPort.Write(_data, 0, _data.Length);
+                frame[frame.Length - 3] = (byte)(sum / 256);
+                frame[frame.Length - 2] = (byte)(sum % 256);
+                frame[frame.Length - 1] = 0x16;
+                serialPort.Write(frame, 0, frame.Length);
             }
         }
 
         public void Dispose()
         {
             status = Status.idle;
-            runningTask0x7E?.Stop();
+            runningTask0x7F?.Stop();
             runningTask0xFE?.Stop();
             TimerTaskTips?.Cancel();
             TimerTaskIspTimeOut?.Cancel();

@@ -24,13 +24,13 @@ namespace Tool
                 // Keeps the last cutTo bytes and puts a one-line note in front of them. cutTo must
                 // not exceed the file length, and the cut can fall in the middle of a line or a
                 // UTF-8 character.
-                byte[] last1kData = new byte[cutTo];
+                byte[] keptData = new byte[cutTo];
                 fs.Position = fs.Length - cutTo ;
-                fs.Read(last1kData, 0,cutTo);
+                fs.Read(keptData, 0,cutTo);
                 fs.Position = 0;
                 byte[] hint = Encoding.UTF8.GetBytes("Earlier logs have been cleaned up at "+DateTime.Now.ToString("yyyy-MM-dd")+".\r\n");
                 fs.Write(hint, 0,hint.Length);
-                fs.Write(last1kData, 0, last1kData.Length);
+                fs.Write(keptData, 0, keptData.Length);
                 // Truncates away the old content after the newly written data, leaving the stream
                 // positioned at the end so logging can go on appending.
                 fs.SetLength(fs.Position);
