@@ -7,7 +7,7 @@ using Xunit;
 
 namespace FirmwareCenter.Tests
 {
-    /// <summary>Bitmap processing for engraving (L7).</summary>
+    /// <summary>Bitmap processing for engraving.</summary>
     public class BitmapTests
     {
         public static Bitmap Drawing(int w, int h, Rectangle black)

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace FirmwareCenter.Tests
 {
-    /// <summary>The controls the engraving program places on its forms (L4–L6, L8, L9).</summary>
+    /// <summary>The controls the engraving program places on its forms.</summary>
     public class ControlTests : IDisposable
     {
         readonly Form form = Ui.Run(() => { var f = new Form { ClientSize = new Size(900, 700) }; f.Show(); return f; });

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace FirmwareCenter.Tests
 {
-    /// <summary>Settings, log, zip, web, device model and the small helpers (L3, L10–L15).</summary>
+    /// <summary>Settings, log, zip, web, device model and the small helpers.</summary>
     public class HelperTests
     {
         [Fact]
