@@ -174,7 +174,7 @@ namespace BRALADEX
             // matching byte.
             if (Enum.IsDefined(typeof(Model), data[2]))
             {
-                // The old models report no firmware version, so firmVer is 0.0.
+                // These three report no firmware version, so firmVer is 0.0.
                 if ((Model)data[2] == Model.BLE_OLD || (Model)data[2] == Model.NOR_OLD || (Model)data[2] == Model.LIT_OLD)
                 {
                     if (closePortWhenSuccess)
